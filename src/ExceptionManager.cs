@@ -103,8 +103,8 @@ namespace Step.Utils
         {
             StackTrace stackTrace = new StackTrace(ex, true);
             Assembly currentAssembly = Assembly.GetExecutingAssembly();
-            Console.WriteLine(stackTrace.GetFrames().Count());
-            foreach (var item in stackTrace.GetFrames())
+            Console.WriteLine(stackTrace.GetFrames()?.Count() ?? 0);
+            foreach (var item in stackTrace.GetFrames() ?? new StackFrame[0])
             {
                 MethodBase method = item.GetMethod();
                 Console.WriteLine(method.Name);
