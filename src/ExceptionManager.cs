@@ -102,15 +102,13 @@ namespace Step.Utils
         public static string GetExceptionMethodName(Exception ex)
         {
             StackTrace stackTrace = new StackTrace(ex, true);
-            Assembly currentAssembly = Assembly.GetExecutingAssembly();
             Console.WriteLine(stackTrace.GetFrames()?.Count() ?? 0);
             foreach (var item in stackTrace.GetFrames() ?? new StackFrame[0])
             {
                 MethodBase method = item.GetMethod();
                 Console.WriteLine(method.Name);
             }
-            var methodName = stackTrace.GetFrames()?.FirstOrDefault()?.GetMethod().Name;
-            return methodName;
+            return stackTrace.GetFrames()?.FirstOrDefault()?.GetMethod().Name;
         }
 
     }
