@@ -35,12 +35,11 @@ namespace Step.Utils
                         .Where(x => IsValidLanguage(x)).Select(x =>
                         {
                             var cultureInfo = new CultureInfo(x);
-                            var languageModel = new DTOLanguageModel()
+                            return new DTOLanguageModel()
                             {
                                 IsoId = cultureInfo.TwoLetterISOLanguageName,
                                 Name = char.ToUpper(cultureInfo.NativeName[0]) + cultureInfo.NativeName.Substring(1)
                             };
-                            return languageModel;
                         }).ToList();
             return null;
         }
