@@ -102,13 +102,14 @@ namespace Step.Utils
         public static string GetExceptionMethodName(Exception ex)
         {
             StackTrace stackTrace = new StackTrace(ex, true);
-            Console.WriteLine(stackTrace.GetFrames()?.Count() ?? 0);
-            foreach (var item in stackTrace.GetFrames() ?? new StackFrame[0])
+            var frames = stackTrace.GetFrames() ?? new StackFrame[0];
+            Console.WriteLine(frames.Count());
+            foreach (var item in frames)
             {
                 MethodBase method = item.GetMethod();
                 Console.WriteLine(method.Name);
             }
-            return stackTrace.GetFrames()?.FirstOrDefault()?.GetMethod().Name;
+            return frames.FirstOrDefault()?.GetMethod().Name;
         }
 
     }
